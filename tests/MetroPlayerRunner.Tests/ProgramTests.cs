@@ -10,6 +10,17 @@ namespace MetroPlayerRunner.Tests
 {
     public class ProgramTests
     {
+        static ProgramTests()
+        {
+            string packages = Path.Combine(Directory.CreateTempSubdirectory().FullName, "packages.txt");
+            File.WriteAllLines(packages, new string[] { "O'Neil_2.0.0.0_neutral__1a2b3c4d5e6f7", "MetroTester_1.0.0.0_x64__8wekyb3d8bbwe" });
+            Environment.SetEnvironmentVariable("APPX_PACKAGES", packages);
+            Environment.SetEnvironmentVariable("PSModulePath", Path.Combine(AppContext.BaseDirectory, "stubs"));
+            Environment.SetEnvironmentVariable("LocalAppData", "/appdata");
+        }
+
+        private const string App = "<Application Id=\"App\" Executable=\"MetroTester.exe\"/>";
+
         private static string Run(out int exitCode, params string[] args)
         {
             StringWriter output = new StringWriter();
@@ -41,16 +52,25 @@ namespace MetroPlayerRunner.Tests
             Assert.Equal(-1, exitCode);
         }
 
-        [Theory]
-        [InlineData(false)]
-        [InlineData(true)]
-        public void UnparsableManifestIsNotValid(bool exists)
+        [Fact]
+        public void DontLaunchAppPrintsLogPath()
         {
-            string path = exists ? WriteManifest("MetroTester", "<!-- comment --><Application Id=\"App\" Executable=\"MetroTester.exe\"/>") : "missing/AppxManifest.xml";
             int exitCode;
-            string[] lines = Run(out exitCode, path).Split(Environment.NewLine);
-            Assert.Equal(new string[] { lines[0], "Manifest files is not valid:" + path, "" }, lines);
-            Assert.NotEmpty(lines[0]);
+            string output = Run(out exitCode, "-dontLaunchApp", WriteManifest("MetroTester", App));
+            Assert.Equal("/appdata/Packages\\MetroTester_8wekyb3d8bbwe\\TempState\\UnityPlayer.log" + Environment.NewLine, output);
+            Assert.Equal(0, exitCode);
+        }
+
+        [Theory]
+        [InlineData(null, null)]
+        [InlineData("MetroTester", "<!-- comment -->" + App)]
+        [InlineData("NotInstalled", App)]
+        public void UnparsableManifestIsNotValid(string name, string applications)
+        {
+            string path = name == null ? "missing/AppxManifest.xml" : WriteManifest(name, applications);
+            int exitCode;
+            string output = Run(out exitCode, path);
+            Assert.EndsWith(Environment.NewLine + "Manifest files is not valid:" + path + Environment.NewLine, output);
             Assert.Equal(-1, exitCode);
         }
 
@@ -58,6 +78,12 @@ namespace MetroPlayerRunner.Tests
         public void ExecutePowerShellReturnsScriptOutput()
         {
             Assert.Equal("3", Utils.ExecutePowerShell("1 + 2").Trim());
+        }
+
+        [Fact]
+        public void GetPackageFullNameQuotesApostrophes()
+        {
+            Assert.Equal("O'Neil_2.0.0.0_neutral__1a2b3c4d5e6f7", Utils.GetPackageFullName("O'Neil"));
         }
     }
 }
