@@ -23,12 +23,17 @@ namespace MetroPlayerRunner.Tests
 
         private static string Run(out int exitCode, params string[] args)
         {
+            return Capture(() => (int)typeof(Utils).Assembly.EntryPoint.Invoke(null, new object[] { args }), out exitCode);
+        }
+
+        private static string Capture(Func<int> action, out int result)
+        {
             StringWriter output = new StringWriter();
             TextWriter console = Console.Out;
             Console.SetOut(output);
             try
             {
-                exitCode = (int)typeof(Utils).Assembly.EntryPoint.Invoke(null, new object[] { args });
+                result = action();
             }
             finally
             {
@@ -50,6 +55,31 @@ namespace MetroPlayerRunner.Tests
             int exitCode;
             Assert.Equal("Usage: MetroPlayerRunner [-dontLaunchApp] <manifestFile>" + Environment.NewLine, Run(out exitCode));
             Assert.Equal(-1, exitCode);
+        }
+
+        [Fact]
+        public void LaunchPrintsSuccessAndReturnsProcessId()
+        {
+            int exitCode;
+            string output = Run(out exitCode, WriteManifest("MetroTester", App));
+            Assert.EndsWith("UnityPlayer.log" + Environment.NewLine + "Success" + Environment.NewLine, output);
+            Assert.True(exitCode > 0);
+        }
+
+        [Fact]
+        public void RunFromManifestRefusesAfterFailedParse()
+        {
+            Assert.True(Utils.ParseManifestFile(WriteManifest("MetroTester", App)));
+            Assert.False(Utils.ParseManifestFile("missing/AppxManifest.xml"));
+            int result;
+            Assert.Equal("Manifest isn't valid" + Environment.NewLine, Capture(() => (int)Utils.RunMetroApplicationFromManifest(), out result));
+            Assert.Equal(0, result);
+        }
+
+        [Fact]
+        public void RunFromDirectlyReturnsProcessId()
+        {
+            Assert.True(Utils.RunMetroApplicationFromDirectly("MetroTester_8wekyb3d8bbwe!App") > 0);
         }
 
         [Fact]
