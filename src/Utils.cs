@@ -147,9 +147,15 @@ namespace MetroPlayerRunner
             // Out-String forces the formatted table into plain strings before the results are
             // collected.
             pipeline.Commands.Add("Out-String");
-            Collection<PSObject> results = pipeline.Invoke();
-            // The runspace is not closed if Invoke throws.
-            runspace.Close();
+            Collection<PSObject> results;
+            try
+            {
+                results = pipeline.Invoke();
+            }
+            finally
+            {
+                runspace.Close();
+            }
 
             StringBuilder strBuilder = new StringBuilder();
             foreach (PSObject obj in results)
