@@ -123,11 +123,11 @@ namespace MetroPlayerRunner
 
         }
 
-        public static UInt32 RunMetroApplicationFromDirectly(string fullPackageName)
+        public static UInt32 RunMetroApplicationFromDirectly(string appUserModelID)
         {
             try
             {
-                return UtilsNative.RunMetroApplication(fullPackageName);
+                return UtilsNative.RunMetroApplication(appUserModelID);
             }
             catch (Exception e)
             {
